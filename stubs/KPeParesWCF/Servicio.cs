@@ -111,7 +111,7 @@ namespace KPeParesWCF
 
         public object AS_DataRequest(string ProviderName, object[] Data)
         {
-            string condicion = Data.Length > 0 ? Data[0] as string : null;
+            string condicion = Data[0] as string;
             return ((object[])Consultar("SELECT COUNT(*) FROM " + ProviderName + (string.IsNullOrEmpty(condicion) ? "" : " WHERE " + condicion), Data.Skip(1).ToArray())[0])[0];
         }
 
