@@ -1,12 +1,15 @@
 // Stand-in for the Kactus application server: serves IKPeParesWCF on loopback over the part of
-// net.tcp that NetTcpBinding(SecurityMode.None) uses, with the WCF client package's own encoder.
+// net.tcp that NetTcpBinding(SecurityMode.Transport) uses: TLS with the certificate for localhost in the
+// current user's store (dotnet dev-certs https --trust), and the WCF client package's own encoder.
 using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.Serialization;
+using System.Security.Cryptography.X509Certificates;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.Threading;
@@ -27,8 +30,14 @@ namespace KPeParesWCF
             Thread.Sleep(Timeout.Infinite);
         }
 
-        public static int Iniciar(int puerto, int segundosInactividad)
+        public static int Iniciar(int puerto, int segundosInactividad, X509Certificate2 certificado = null)
         {
+            if (certificado == null)
+            {
+                X509Store almacen = new X509Store(StoreName.My, StoreLocation.CurrentUser);
+                almacen.Open(OpenFlags.ReadOnly);
+                certificado = almacen.Certificates.Find(X509FindType.FindBySubjectDistinguishedName, "CN=localhost", true).First(c => c.HasPrivateKey);
+            }
             SqliteConnection conexion = new SqliteConnection("Data Source=:memory:");
             conexion.Open();
             Servicio.Consultar(conexion, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "datos.sql")), new object[0]);
@@ -40,13 +49,13 @@ namespace KPeParesWCF
                 {
                     TcpClient cliente = escucha.AcceptTcpClient();
                     cliente.ReceiveTimeout = segundosInactividad * 1000;
-                    new Thread(() => Atender(cliente, new Servicio(conexion))) { IsBackground = true }.Start();
+                    new Thread(() => Atender(cliente, new Servicio(conexion), certificado)) { IsBackground = true }.Start();
                 }
             }) { IsBackground = true }.Start();
             return ((IPEndPoint)escucha.LocalEndpoint).Port;
         }
 
-        private static void Atender(TcpClient cliente, Servicio servicio)
+        private static void Atender(TcpClient cliente, Servicio servicio, X509Certificate2 certificado)
         {
             MessageEncoder codificador = new BinaryMessageEncodingBindingElement().CreateMessageEncoderFactory().CreateSessionEncoder();
             BufferManager memoria = BufferManager.CreateBufferManager(0, int.MaxValue);
@@ -54,7 +63,7 @@ namespace KPeParesWCF
             {
                 try
                 {
-                    NetworkStream red = cliente.GetStream();
+                    Stream red = cliente.GetStream();
                     int registro;
                     while ((registro = LeerByte(red)) != 0x0C)
                     {
@@ -64,7 +73,16 @@ namespace KPeParesWCF
                             LeerBytes(red, 1);
                         else
                             LeerBytes(red, LeerTamano(red));
+                        if (registro == 0x09)
+                        {
+                            red.WriteByte(0x0A);
+                            SslStream seguro = new SslStream(red);
+                            seguro.AuthenticateAsServer(certificado);
+                            red = seguro;
+                        }
                     }
+                    if (!(red is SslStream))
+                        throw new IOException("Transport security is required");
                     red.WriteByte(0x0B);
                     while ((registro = LeerByte(red)) == 0x06)
                     {
@@ -81,7 +99,7 @@ namespace KPeParesWCF
                 }
                 catch (Exception)
                 {
-                    // Session idle past the setting, closed by the client or not understood: drop it.
+                    // Session idle past the setting, closed by the client, not secured or not understood: drop it.
                 }
             }
         }

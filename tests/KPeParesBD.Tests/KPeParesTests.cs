@@ -1,5 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using KPeParesBD;
 using KPeParesWCF;
@@ -52,6 +54,10 @@ namespace KPeParesBD.Tests
                 Assert.Equal("Usuario o clave no válidos", error);
                 Assert.Equal(0, pares.ProgramLogin(new object[] { "ADMIN", "kactus" }, out datos, out error));
                 Assert.Equal(new object[] { "ADMIN", "Administrador" }, datos);
+                CertificateRequest pedido = new CertificateRequest("CN=localhost", RSA.Create(2048), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+                pares.Set_Appserver("localhost", Servidor.Iniciar(0, 600, pedido.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1))).ToString());
+                pares.ProgramLogin(new object[] { "ADMIN", "kactus" }, out datos, out error);
+                Assert.Contains("The X.509 certificate CN=localhost", error);
             }
         }
 

@@ -6,7 +6,9 @@ namespace KactusDiscovery
     {
         public ServiceWrapper(string valueA, string valueB)
         {
-            ChannelFactory<T> fabrica = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name));
+            NetTcpBinding enlace = new NetTcpBinding(SecurityMode.Transport);
+            enlace.Security.Transport.ClientCredentialType = TcpClientCredentialType.None;
+            ChannelFactory<T> fabrica = new ChannelFactory<T>(enlace, new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name));
             Channel = fabrica.CreateChannel();
         }
         public T Channel { get; private set; }
