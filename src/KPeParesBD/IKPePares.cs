@@ -8,7 +8,7 @@ namespace KPeParesBD
     [Guid("9CC4B9EE-DEAF-4FE2-8A0B-216EB8C6B475")]
     public interface IKPePares
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string servidor, string puerto);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();

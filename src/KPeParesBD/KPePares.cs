@@ -461,8 +461,8 @@ namespace KPeParesBD
 
         private object g_data_in, g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_puerto;
 
         private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         public KPePares()
@@ -470,15 +470,15 @@ namespace KPeParesBD
         }
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
             if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new COMException(g_Txterror);
         }
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string servidor, string puerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            this.com = new ServiceWrapper<ServiceReference.IKPeParesWCF>(valueA, valueB).Channel;
+            g_servidor = servidor;
+            g_puerto = puerto;
+            this.com = new ServiceWrapper<ServiceReference.IKPeParesWCF>(servidor, puerto).Channel;
         }
         void OnChannelFaulted(object sender, EventArgs e)
         {

@@ -4,11 +4,11 @@ namespace KactusDiscovery
 {
     public class ServiceWrapper<T>
     {
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string servidor, string puerto)
         {
             NetTcpBinding enlace = new NetTcpBinding(SecurityMode.Transport);
             enlace.Security.Transport.ClientCredentialType = TcpClientCredentialType.None;
-            ChannelFactory<T> fabrica = new ChannelFactory<T>(enlace, new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name));
+            ChannelFactory<T> fabrica = new ChannelFactory<T>(enlace, new EndpointAddress("net.tcp://" + servidor + ":" + puerto + "/" + typeof(T).Name));
             Channel = fabrica.CreateChannel();
         }
         public T Channel { get; private set; }
